@@ -4,18 +4,8 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows.Controls;
 
-using IXVEVO.CommonTools.Diag;
-using IXVEVO.CommonTools.Install;
-using IXVEVO.CommonTools.Install.Exceptions;
-using IXVEVO.CommonTools.Install.StandardIO;
 using IXVEVO.CommonTools.CSI;
-using IXVEVO.CommonTools.Printer;
-using IXVEVO.CommonTools.Print;
-using IXVEVO.CommonTools.Ports;
-using IXVEVO.CommonTools.Comm;
 using IXVEVO.CommonTools;
-using IXVEVO.CommonTools.Collections;
-using IXVEVO.CommonTools.Management;
 
 namespace UserInterface_Test_WPF
 {
@@ -36,6 +26,17 @@ namespace UserInterface_Test_WPF
 		#endregion
 
 		#region Methods
+
+		/// <summary>
+		/// Application Entry Point.
+		/// </summary>
+		[System.STAThreadAttribute()]
+		public static void Main()
+		{
+			App app = new App();
+			app.InitializeComponent();
+			app.Run();
+		}
 
 		/// <summary>
 		/// InitializeComponent

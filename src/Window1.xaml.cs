@@ -42,6 +42,16 @@ namespace UserInterface_Test_WPF
         System.Threading.Timer m_updateTimer;
 
         /// <summary>
+        /// StartupUri can only create the window through a parameterless constructor. The log goes
+        /// to the temp folder; the settings file lies beside the program.
+        /// </summary>
+        public Window1()
+            : this(new Logger(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "selmeTec.log")),
+                   new InstallManager(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InstallManager.xml")))
+        {
+        }
+
+        /// <summary>
         /// InitializeComponent must run first, because it creates every named control that the
         /// handlers use.
         /// </summary>
