@@ -5,6 +5,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
 using System.Xml.Linq;
 using IXVEVO.CommonTools.CSI;
 
@@ -191,28 +193,351 @@ namespace IXVEVO.InstallManager.CSI
 
         #endregion
 
-        // Filled by the issues on installing, PnP and the network.
-        public int PrepareToInstallPercentComplete { get { throw new NotImplementedException(); } }
-        public int InstallPercentComplete { get { throw new NotImplementedException(); } }
-        public int UninstallPercentComplete { get { throw new NotImplementedException(); } }
-        public int PnPPercentComplete { get { throw new NotImplementedException(); } }
-        public int NetworkDeviceDiscoveryPercentComplete { get { throw new NotImplementedException(); } }
-        public long DataTransfered { get { throw new NotImplementedException(); } }
-        public bool IsFireWallEnabled { get { throw new NotImplementedException(); } }
-        public bool IsIPv4Available { get { throw new NotImplementedException(); } }
-        public bool IsIPv6Available { get { throw new NotImplementedException(); } }
-        public bool IsNetworkDeviceDiscoveryDone { get { throw new NotImplementedException(); } }
-        public NetworkPrinterPort CurrentNetworkPrinterPort { get { throw new NotImplementedException(); } }
-        public ReturnStatusType PrepareToInstall(bool runAsync) { throw new NotImplementedException(); }
-        public ReturnStatusType Install(bool runAsync, Installer_NetworkPrinter printer) { throw new NotImplementedException(); }
-        public ReturnStatusType Uninstall(bool runAsync) { throw new NotImplementedException(); }
-        public ReturnStatusType ListenForPnPEvents() { throw new NotImplementedException(); }
-        public ReturnStatusType StopListeningForPnPEvents() { throw new NotImplementedException(); }
-        public ReturnStatusType SuppressPnPEvents() { throw new NotImplementedException(); }
-        public ReturnStatusType UnSuppressPnPEvents() { throw new NotImplementedException(); }
-        public ReturnStatusType StartNetworkDeviceDiscovery(string searchString, string inputString, DeviceDiscoveryType discoveryType) { throw new NotImplementedException(); }
-        public ReturnStatusType StopNetworkDeviceDiscovery() { throw new NotImplementedException(); }
-        public List<Installer_NetworkPrinter> GetDiscoveredNetworkDevices() { throw new NotImplementedException(); }
-        public ReturnStatusType BuildNetworkPrintPath(Installer_NetworkPrinter printer) { throw new NotImplementedException(); }
+        #region Prepare, install and uninstall
+
+        private int m_prepareToInstallPercentComplete;
+        private int m_installPercentComplete;
+        private int m_uninstallPercentComplete;
+        private long m_dataTransfered;
+
+        public int PrepareToInstallPercentComplete { get { return m_prepareToInstallPercentComplete; } }
+        public int InstallPercentComplete { get { return m_installPercentComplete; } }
+        public int UninstallPercentComplete { get { return m_uninstallPercentComplete; } }
+        public long DataTransfered { get { return Interlocked.Read(ref m_dataTransfered); } }
+
+        /// <summary>
+        /// Copies each selected feature's package file to the staging folder.
+        /// </summary>
+        public ReturnStatusType PrepareToInstall(bool runAsync)
+        {
+            return Run(runAsync, delegate
+            {
+                ReturnStatusType result = TransferFiles(StatusEventType.PrepareToInstallComplete,
+                    ref m_prepareToInstallPercentComplete, null, m_stagingFolder);
+                return Complete(PrepareToInstallComplete, StatusEventType.PrepareToInstallComplete, result);
+            });
+        }
+
+        /// <summary>
+        /// Copies the staged files of the selection into the install folder; a printer that isn't
+        /// null gets its print path first.
+        /// </summary>
+        public ReturnStatusType Install(bool runAsync, Installer_NetworkPrinter printer)
+        {
+            return Run(runAsync, delegate
+            {
+                if (printer != null)
+                {
+                    BuildNetworkPrintPath(printer);
+                }
+                ReturnStatusType result = TransferFiles(StatusEventType.InstallComplete,
+                    ref m_installPercentComplete, m_stagingFolder, m_installFolder);
+                return Complete(InstallComplete, StatusEventType.InstallComplete, result);
+            });
+        }
+
+        /// <summary>
+        /// Deletes the files in the install folder.
+        /// </summary>
+        public ReturnStatusType Uninstall(bool runAsync)
+        {
+            return Run(runAsync, delegate
+            {
+                ReturnStatusType result = TransferFiles(StatusEventType.UninstallComplete,
+                    ref m_uninstallPercentComplete, m_installFolder, null);
+                return Complete(UninstallComplete, StatusEventType.UninstallComplete, result);
+            });
+        }
+
+        private static ReturnStatusType Run(bool runAsync, Func<ReturnStatusType> operation)
+        {
+            if (!runAsync)
+            {
+                return operation();
+            }
+            ThreadPool.QueueUserWorkItem(delegate { operation(); });
+            return ReturnStatusType.InProgress;
+        }
+
+        private ReturnStatusType Complete(EventHandler handler, StatusEventType eventType, ReturnStatusType result)
+        {
+            Raise(handler, new CompletionEventData(eventType, result));
+            return result;
+        }
+
+        private void Raise(EventHandler handler, EventArgs eventData)
+        {
+            if (handler != null)
+            {
+                handler(this, eventData);
+            }
+        }
+
+        /// <summary>
+        /// Copies each selected feature's file from fromFolder (from the package when null) into
+        /// toFolder, or deletes every file of fromFolder when toFolder is null. A StatusEvent
+        /// follows each file. Overwriting or deleting installed files needs a reboot.
+        /// </summary>
+        private ReturnStatusType TransferFiles(StatusEventType eventType, ref int percentComplete,
+            string fromFolder, string toFolder)
+        {
+            if (!IsInitialized)
+            {
+                return ReturnStatusType.NotInitialized;
+            }
+            List<CustomerVisibleFeature> selection = InstallFeaturesSelected;
+            if (selection.Count == 0)
+            {
+                return ReturnStatusType.InvalidParameter;
+            }
+
+            Interlocked.Exchange(ref m_dataTransfered, 0);
+            percentComplete = 0;
+            try
+            {
+                Directory.CreateDirectory(toFolder ?? fromFolder);
+                List<string> files = toFolder == null
+                    ? Directory.GetFiles(fromFolder).ToList()
+                    : selection.Select(feature => fromFolder == null
+                        ? feature.File
+                        : Path.Combine(fromFolder, Path.GetFileName(feature.File))).ToList();
+
+                for (int i = 0; i < files.Count; i++)
+                {
+                    long bytes = new FileInfo(files[i]).Length;
+                    if (toFolder == null)
+                    {
+                        File.Delete(files[i]);
+                        IsRebootNeeded = true;
+                    }
+                    else
+                    {
+                        string target = Path.Combine(toFolder, Path.GetFileName(files[i]));
+                        bool overwritesInstalledFile = toFolder == m_installFolder && File.Exists(target);
+                        File.Copy(files[i], target, true);
+                        if (overwritesInstalledFile)
+                        {
+                            IsRebootNeeded = true;
+                        }
+                    }
+
+                    Interlocked.Add(ref m_dataTransfered, bytes);
+                    percentComplete = (i + 1) * 100 / files.Count;
+                    Raise(StatusEvent, new StatusEventData(eventType, Path.GetFileName(files[i])));
+                }
+            }
+            catch (Exception exc) when (exc is IOException || exc is UnauthorizedAccessException)
+            {
+                return ReturnStatusType.FinishedWithError;
+            }
+            return ReturnStatusType.FinishedNoError;
+        }
+
+        #endregion
+
+        #region Plug and Play
+
+        private FileSystemWatcher m_usbWatcher;
+        private volatile bool m_isPnPSuppressed;
+        private int m_pnpPercentComplete;
+
+        public int PnPPercentComplete { get { return m_pnpPercentComplete; } }
+
+        /// <summary>
+        /// Watches the USB folder, the stand-in for the USB bus: a new file is a printer plugged
+        /// in, a deleted one a printer pulled out.
+        /// </summary>
+        public ReturnStatusType ListenForPnPEvents()
+        {
+            if (!IsInitialized)
+            {
+                return ReturnStatusType.NotInitialized;
+            }
+            lock (m_lock)
+            {
+                if (m_usbWatcher == null)
+                {
+                    Directory.CreateDirectory(m_usbFolder);
+                    m_usbWatcher = new FileSystemWatcher(m_usbFolder);
+                    m_usbWatcher.Created += OnUsbDeviceArrival;
+                    m_usbWatcher.Deleted += OnUsbDeviceRemoval;
+                }
+                m_usbWatcher.EnableRaisingEvents = true;
+            }
+            return ReturnStatusType.FinishedNoError;
+        }
+
+        public ReturnStatusType StopListeningForPnPEvents()
+        {
+            if (!IsInitialized)
+            {
+                return ReturnStatusType.NotInitialized;
+            }
+            lock (m_lock)
+            {
+                if (m_usbWatcher != null)
+                {
+                    m_usbWatcher.EnableRaisingEvents = false;
+                }
+            }
+            return ReturnStatusType.FinishedNoError;
+        }
+
+        public ReturnStatusType SuppressPnPEvents()
+        {
+            return SetPnPSuppressed(true);
+        }
+
+        public ReturnStatusType UnSuppressPnPEvents()
+        {
+            return SetPnPSuppressed(false);
+        }
+
+        private ReturnStatusType SetPnPSuppressed(bool suppressed)
+        {
+            if (!IsInitialized)
+            {
+                return ReturnStatusType.NotInitialized;
+            }
+            m_isPnPSuppressed = suppressed;
+            return ReturnStatusType.FinishedNoError;
+        }
+
+        /// <summary>
+        /// A printer plugged in gets the staged files of the selection installed, as Install does.
+        /// </summary>
+        private void OnUsbDeviceArrival(object sender, FileSystemEventArgs e)
+        {
+            if (m_isPnPSuppressed)
+            {
+                return;
+            }
+            Complete(PnPConnectStart, StatusEventType.PnPConnectStart, ReturnStatusType.InProgress);
+            ReturnStatusType result = TransferFiles(StatusEventType.PnPConnectComplete,
+                ref m_pnpPercentComplete, m_stagingFolder, m_installFolder);
+            Complete(PnPConnectComplete, StatusEventType.PnPConnectComplete, result);
+        }
+
+        private void OnUsbDeviceRemoval(object sender, FileSystemEventArgs e)
+        {
+            Complete(PnPDisconnect, StatusEventType.PnPDisconnect, ReturnStatusType.FinishedNoError);
+        }
+
+        #endregion
+
+        #region Network
+
+        private List<Installer_NetworkPrinter> m_discoveredDevices = new List<Installer_NetworkPrinter>();
+        private volatile bool m_isNetworkDeviceDiscoveryStopped;
+        private volatile bool m_isNetworkDeviceDiscoveryDone;
+        private int m_networkDeviceDiscoveryPercentComplete;
+        private NetworkPrinterPort m_currentNetworkPrinterPort;
+
+        public bool IsFireWallEnabled { get { return m_isFireWallEnabled; } }
+        public bool IsIPv4Available { get { return Socket.OSSupportsIPv4; } }
+        public bool IsIPv6Available { get { return Socket.OSSupportsIPv6; } }
+        public bool IsNetworkDeviceDiscoveryDone { get { return m_isNetworkDeviceDiscoveryDone; } }
+        public int NetworkDeviceDiscoveryPercentComplete { get { return m_networkDeviceDiscoveryPercentComplete; } }
+        public NetworkPrinterPort CurrentNetworkPrinterPort { get { return m_currentNetworkPrinterPort; } }
+
+        /// <summary>
+        /// Probes the settings file's printers, the stand-in network, one by one on a background
+        /// thread; keeps those whose model holds searchString and, for a type other than All,
+        /// whose field of that type is inputString.
+        /// </summary>
+        public ReturnStatusType StartNetworkDeviceDiscovery(string searchString, string inputString,
+            DeviceDiscoveryType discoveryType)
+        {
+            if (!IsInitialized || (discoveryType != DeviceDiscoveryType.All && string.IsNullOrEmpty(inputString)))
+            {
+                return Complete(NetworkDeviceDiscoveryComplete, StatusEventType.NetworkDeviceDiscoveryComplete,
+                    IsInitialized ? ReturnStatusType.InvalidParameter : ReturnStatusType.NotInitialized);
+            }
+
+            lock (m_lock)
+            {
+                m_discoveredDevices.Clear();
+            }
+            m_isNetworkDeviceDiscoveryStopped = false;
+            m_isNetworkDeviceDiscoveryDone = false;
+            m_networkDeviceDiscoveryPercentComplete = 0;
+            List<Installer_NetworkPrinter> printers = m_printers;
+
+            ThreadPool.QueueUserWorkItem(delegate
+            {
+                for (int i = 0; i < printers.Count && !m_isNetworkDeviceDiscoveryStopped; i++)
+                {
+                    Installer_NetworkPrinter printer = printers[i];
+                    Thread.Sleep(200);
+                    if ((string.IsNullOrEmpty(searchString) || printer.ModelName.Contains(searchString)) &&
+                        (discoveryType == DeviceDiscoveryType.All ||
+                         string.Equals(AddressOf(printer, discoveryType), inputString, StringComparison.OrdinalIgnoreCase)))
+                    {
+                        lock (m_lock)
+                        {
+                            m_discoveredDevices.Add(printer);
+                        }
+                    }
+                    m_networkDeviceDiscoveryPercentComplete = (i + 1) * 100 / printers.Count;
+                    Raise(StatusEvent, new StatusEventData(StatusEventType.NetworkDeviceDiscoveryComplete, printer.HostName));
+                }
+                m_isNetworkDeviceDiscoveryDone = true;
+                Complete(NetworkDeviceDiscoveryComplete, StatusEventType.NetworkDeviceDiscoveryComplete,
+                    ReturnStatusType.FinishedNoError);
+            });
+            return ReturnStatusType.InProgress;
+        }
+
+        private static string AddressOf(Installer_NetworkPrinter printer, DeviceDiscoveryType discoveryType)
+        {
+            switch (discoveryType)
+            {
+                case DeviceDiscoveryType.IPv4Address:
+                    return printer.IPv4Address;
+                case DeviceDiscoveryType.IPv6Address:
+                    return printer.IPv6Address;
+                case DeviceDiscoveryType.Hostname:
+                    return printer.HostName;
+                default:
+                    return printer.HardwareAddress;
+            }
+        }
+
+        /// <summary>
+        /// Ends the discovery after the current probe; the printers found stay.
+        /// </summary>
+        public ReturnStatusType StopNetworkDeviceDiscovery()
+        {
+            if (!IsInitialized)
+            {
+                return ReturnStatusType.NotInitialized;
+            }
+            m_isNetworkDeviceDiscoveryStopped = true;
+            return ReturnStatusType.FinishedNoError;
+        }
+
+        public List<Installer_NetworkPrinter> GetDiscoveredNetworkDevices()
+        {
+            lock (m_lock)
+            {
+                return new List<Installer_NetworkPrinter>(m_discoveredDevices);
+            }
+        }
+
+        public ReturnStatusType BuildNetworkPrintPath(Installer_NetworkPrinter printer)
+        {
+            if (!IsInitialized)
+            {
+                return ReturnStatusType.NotInitialized;
+            }
+            if (printer == null)
+            {
+                return ReturnStatusType.InvalidParameter;
+            }
+            m_currentNetworkPrinterPort = new NetworkPrinterPort { PortName = "IP_" + printer.IPv4Address };
+            return ReturnStatusType.FinishedNoError;
+        }
+
+        #endregion
     }
 }
