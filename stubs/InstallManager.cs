@@ -1,6 +1,8 @@
 // Replacement of the maker's IXVEVO.InstallManager library, which can't be had: a small working
 // install manager driven by its settings file (InstallManager.xml beside the program), only the
-// members that src/ calls.
+// members that src/ calls. Plain stand-ins: the settings' UsbFolder for the USB bus (a file
+// created there is a printer plugged in, a file deleted there one pulled out) and the settings'
+// printers for the network (never sent any traffic).
 using System;
 using System.Collections.Generic;
 using System.IO;
