@@ -24,7 +24,6 @@ namespace IXVEVO.InstallManager.CSI
         private string m_installFolder;
         private string m_stagingFolder;
         private string m_usbFolder;
-        private bool m_isFireWallEnabled;
         private List<Installer_NetworkPrinter> m_printers = new List<Installer_NetworkPrinter>();
         private List<CustomerVisibleFeature> m_featuresSelected = new List<CustomerVisibleFeature>();
 
@@ -127,7 +126,7 @@ namespace IXVEVO.InstallManager.CSI
                 m_installFolder = installFolder;
                 m_stagingFolder = stagingFolder;
                 m_usbFolder = usbFolder;
-                m_isFireWallEnabled = isFireWallEnabled;
+                IsFireWallEnabled = isFireWallEnabled;
                 m_printers = printers;
                 ProductInfo = productInfo;
                 NavigationPages = pages;
@@ -433,14 +432,13 @@ namespace IXVEVO.InstallManager.CSI
         private volatile bool m_isNetworkDeviceDiscoveryStopped;
         private volatile bool m_isNetworkDeviceDiscoveryDone;
         private int m_networkDeviceDiscoveryPercentComplete;
-        private NetworkPrinterPort m_currentNetworkPrinterPort;
 
-        public bool IsFireWallEnabled { get { return m_isFireWallEnabled; } }
+        public bool IsFireWallEnabled { get; private set; }
         public bool IsIPv4Available { get { return Socket.OSSupportsIPv4; } }
         public bool IsIPv6Available { get { return Socket.OSSupportsIPv6; } }
         public bool IsNetworkDeviceDiscoveryDone { get { return m_isNetworkDeviceDiscoveryDone; } }
         public int NetworkDeviceDiscoveryPercentComplete { get { return m_networkDeviceDiscoveryPercentComplete; } }
-        public NetworkPrinterPort CurrentNetworkPrinterPort { get { return m_currentNetworkPrinterPort; } }
+        public NetworkPrinterPort CurrentNetworkPrinterPort { get; private set; }
 
         /// <summary>
         /// Probes the settings file's printers, the stand-in network, one by one on a background
@@ -536,7 +534,7 @@ namespace IXVEVO.InstallManager.CSI
             {
                 return ReturnStatusType.InvalidParameter;
             }
-            m_currentNetworkPrinterPort = new NetworkPrinterPort { PortName = "IP_" + printer.IPv4Address };
+            CurrentNetworkPrinterPort = new NetworkPrinterPort { PortName = "IP_" + printer.IPv4Address };
             return ReturnStatusType.FinishedNoError;
         }
 
