@@ -510,13 +510,16 @@ namespace UserInterface_Test_WPF
         }
 
         /// <summary>
-        /// Requires that one of the Start...UpdateTimer methods has run. On a null field, Dispose
-        /// throws a NullReferenceException.
+        /// Does nothing to the timer when none has been started yet, as on a PnP disconnect
+        /// that comes before any connect.
         /// </summary>
         private void StopUpdateTimer()
         {
             m_logger.LogVerbose("Timer Stopped...", LogCat.UserInterface_Test_WPF, LogVerb.Verbose);
-            m_updateTimer.Dispose();
+            if (m_updateTimer != null)
+            {
+                m_updateTimer.Dispose();
+            }
         }
 
         /// <summary>
@@ -543,10 +546,14 @@ namespace UserInterface_Test_WPF
                         case StatusEventType.PnPConnectComplete:
                             TextBox_PnP_PercentComplete.Text = "100";
                             ProgressBar_PnP.Value = 100;
-                            // Both PnP buttons were disabled when listening began, and completion
-                            // restores both.
+                            // The Listen button was disabled when listening began, and completion
+                            // restores it.
                             Button_ListenForPnPEvents.IsEnabled = true;
                             Button_StopListeningForPnPEvents.IsEnabled = true;
+                            break;
+
+                        case StatusEventType.PnPDisconnect:
+                            Button_ListenForPnPEvents.IsEnabled = true;
                             break;
 
                         case StatusEventType.InstallComplete:
@@ -1028,8 +1035,8 @@ namespace UserInterface_Test_WPF
         }
 
         /// <summary>
-        /// Both PnP buttons stay disabled until PnPConnectComplete re-enables them. PnPDisconnect
-        /// does not re-enable them.
+        /// The Listen button stays disabled until PnPConnectComplete or PnPDisconnect re-enables
+        /// it. Stop Listening stays enabled, so listening can be stopped.
         /// </summary>
         private void Button_ListenForPnPEvents_Click(object sender, RoutedEventArgs e)
         {
@@ -1037,7 +1044,7 @@ namespace UserInterface_Test_WPF
             TextBox_ReturnStatus.Clear();
 
             Button_ListenForPnPEvents.IsEnabled = false;
-            Button_StopListeningForPnPEvents.IsEnabled = false;
+            Button_StopListeningForPnPEvents.IsEnabled = true;
 
             try
             {
