@@ -343,7 +343,7 @@ namespace UserInterface_Test_WPF
                             TextBox_PrepareToInstall_PercentComplete.Text =
                                 m_installManager.PrepareToInstallPercentComplete.ToString();
                             ProgressBar_PrepareToInstall.Value =
-                                (double)m_installManager.PrepareToInstallPercentComplete;
+                                m_installManager.PrepareToInstallPercentComplete;
                             m_logger.LogVerbose("PrepareToInstall Percent Complete : " + ProgressBar_PrepareToInstall.Value, LogCat.UserInterface_Test_WPF, LogVerb.Verbose);
                             break;
 
@@ -351,7 +351,7 @@ namespace UserInterface_Test_WPF
                             TextBox_PnP_PercentComplete.Text =
                                 m_installManager.PnPPercentComplete.ToString();
                             ProgressBar_PnP.Value =
-                                (double)m_installManager.PnPPercentComplete;
+                                m_installManager.PnPPercentComplete;
                             m_logger.LogVerbose("Plug and Play Percent Complete : " + ProgressBar_PnP.Value, LogCat.UserInterface_Test_WPF, LogVerb.Verbose);
                             break;
 
@@ -359,14 +359,14 @@ namespace UserInterface_Test_WPF
                             TextBox_Install_PercentComplete.Text =
                                 m_installManager.InstallPercentComplete.ToString();
                             ProgressBar_Install.Value =
-                                (double)m_installManager.InstallPercentComplete;
+                                m_installManager.InstallPercentComplete;
                             m_logger.LogVerbose("Install Percent Complete : " + ProgressBar_Install.Value, LogCat.UserInterface_Test_WPF, LogVerb.Verbose);
                             break;
 
                         case StatusEventType.NetworkDeviceDiscoveryComplete:
                             // Discovery has no percentage text box, so only the bar is updated.
                             ProgressBar_NetworkDiscovery.Value = 
-                                (double)m_installManager.NetworkDeviceDiscoveryPercentComplete;
+                                m_installManager.NetworkDeviceDiscoveryPercentComplete;
                             m_logger.LogVerbose("Network Dicovery Percent Complete : " + ProgressBar_NetworkDiscovery.Value, LogCat.UserInterface_Test_WPF, LogVerb.Verbose);
                             break;
 
@@ -374,7 +374,7 @@ namespace UserInterface_Test_WPF
                             TextBox_Uninstall_PercentComplete.Text =
                                 m_installManager.UninstallPercentComplete.ToString();
                             ProgressBar_Uninstall.Value =
-                                (double)m_installManager.UninstallPercentComplete;
+                                m_installManager.UninstallPercentComplete;
                             m_logger.LogVerbose("UniInstall Percent Complete : " + ProgressBar_Uninstall.Value, LogCat.UserInterface_Test_WPF, LogVerb.Verbose);
                             break;
 
@@ -446,7 +446,7 @@ namespace UserInterface_Test_WPF
             {
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(delegate()
                 {
-                    ProgressBar_NetworkDiscovery.Value = (double)m_installManager.NetworkDeviceDiscoveryPercentComplete;
+                    ProgressBar_NetworkDiscovery.Value = m_installManager.NetworkDeviceDiscoveryPercentComplete;
                 }));
             }
             catch (Exception e)
@@ -865,7 +865,7 @@ namespace UserInterface_Test_WPF
                     {
                         foreach (CustomerVisibleFeature item in featuresToIns)
                         {
-                            sb.Append((item.Name)).Append("\r\n");
+                            sb.Append(item.Name).Append("\r\n");
                         }
                     }
                     else
@@ -1090,9 +1090,8 @@ namespace UserInterface_Test_WPF
                 SubscribeToInstMgrInstallEvents();
                 StartInstallUpdateTimer();
 
-                // A null printer is passed, cast so the call resolves to the overload taking
-                // Installer_NetworkPrinter.
-                ReturnStatusType result = m_installManager.Install(true,(Installer_NetworkPrinter)null);
+                // No network printer is passed.
+                ReturnStatusType result = m_installManager.Install(true, null);
                 TextBox_ReturnStatus.Text = result.ToString();
             }
             catch (Exception exc)
@@ -1233,7 +1232,7 @@ namespace UserInterface_Test_WPF
 
             // This read is outside the try, so an exception from the property here is not caught
             // by this handler.
-            ProgressBar_NetworkDiscovery.Value = (double)m_installManager.NetworkDeviceDiscoveryPercentComplete;
+            ProgressBar_NetworkDiscovery.Value = m_installManager.NetworkDeviceDiscoveryPercentComplete;
         }
 
         private void Button_GetDiscoveredDevices_Click(object sender, RoutedEventArgs e)
@@ -1295,7 +1294,7 @@ namespace UserInterface_Test_WPF
 
             try
             {
-                ProgressBar_NetworkDiscovery.Value = (double)m_installManager.NetworkDeviceDiscoveryPercentComplete;
+                ProgressBar_NetworkDiscovery.Value = m_installManager.NetworkDeviceDiscoveryPercentComplete;
                 TextBox_ReturnStatus.Text = "FinishedSuccess";
             }
             catch (Exception exc)
