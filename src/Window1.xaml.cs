@@ -436,11 +436,7 @@ namespace UserInterface_Test_WPF
                 m_logger.LogVerbose("Test U/I UpdatePnP_DataCopied Exception: " + e.Message, LogCat.UserInterface_Test_WPF, LogVerb.Verbose);
             }
         }
-        /// <summary>
-        /// Despite its name, this refreshes the discovery progress bar rather than a data-copied
-        /// label.
-        /// </summary>
-        private void UpdateNetwork_DataCopied(Object p_state)
+        private void UpdateNetwork_DiscoveryProgress(Object p_state)
         {
             try
             {
@@ -451,7 +447,7 @@ namespace UserInterface_Test_WPF
             }
             catch (Exception e)
             {
-                m_logger.LogVerbose("Test U/I UpdateNetwork_DataCopied Exception: " + e.Message, LogCat.UserInterface_Test_WPF, LogVerb.Verbose);
+                m_logger.LogVerbose("Test U/I UpdateNetwork_DiscoveryProgress Exception: " + e.Message, LogCat.UserInterface_Test_WPF, LogVerb.Verbose);
             }
         }
 
@@ -505,7 +501,7 @@ namespace UserInterface_Test_WPF
         private void StartNetworkUpdateTimer()
         {
             m_logger.LogVerbose("Timer Started:  Install...", LogCat.UserInterface_Test_WPF, LogVerb.Verbose);
-            m_updateTimer = new System.Threading.Timer(new System.Threading.TimerCallback(UpdateNetwork_DataCopied));
+            m_updateTimer = new System.Threading.Timer(new System.Threading.TimerCallback(UpdateNetwork_DiscoveryProgress));
             m_updateTimer.Change(250, 250);
         }
 
@@ -854,10 +850,8 @@ namespace UserInterface_Test_WPF
 
             try
             {
-                // The new list is replaced by the property value on the next line. Null and empty
-                // results are shown as "<null>" and "<empty>".
-                List<CustomerVisibleFeature> featuresToIns = new List<CustomerVisibleFeature>();
-                featuresToIns = m_installManager.InstallFeaturesSelected;
+                // Null and empty results are shown as "<null>" and "<empty>".
+                List<CustomerVisibleFeature> featuresToIns = m_installManager.InstallFeaturesSelected;
                 StringBuilder sb = new StringBuilder();
                 if (featuresToIns != null)
                 {
